@@ -20,7 +20,7 @@ namespace ConfigHttps
 
         //Variables
         private string currentFilePath = "";
-        private string sourceFolderPath;
+        private string sourceFolderPath = "";
         private string nisServerUrl =  "";
         private string httpProxyServerUrl = "";
         private string dbLoginServerName = "";
@@ -93,6 +93,12 @@ namespace ConfigHttps
                 try
                 {
                     p.Parse(args);
+
+                    if (optionHelp)
+                    {
+                        p.WriteOptionDescriptions(Console.Out);
+                        Environment.Exit(0);
+                    }
 
                     // The comparison ignores case, so "true", "True" and "TRUE" mean trusted. Any
                     // other value, or none, means not trusted.
@@ -563,7 +569,7 @@ namespace ConfigHttps
         public void setConfigFilePathFromThisDirectory(DirectoryInfo directory)
         {
             FileInfo[] configFiles = directory.GetFiles("*.config");
-            if (configFiles != null || configFiles.Length != 0)
+            if (configFiles != null && configFiles.Length != 0)
             {
                 foreach (FileInfo configFile in configFiles)
                 {
