@@ -167,6 +167,10 @@ namespace ConfigHttps
                     {
                         this.isHttps = true;
 
+                        if (this.certificatePath != "")
+                        {
+                            installCertificate(certificatePath, certificatePasswd);
+                        }
                         setRegistryValues();
                         setProtocolForAllProducts();
                         completedAndExit();
@@ -557,6 +561,11 @@ namespace ConfigHttps
                 {
                     DirectoryInfo directory = new DirectoryInfo(productPath);
                     setProtocolForThisDirectory(directory);
+                    // Set only after a certificate was installed from the command line.
+                    if (THUMBPRINT != null)
+                    {
+                        setThumbPrintForThisDirectory(directory);
+                    }
                 }
             }
         }
