@@ -25,15 +25,15 @@ namespace ConfigHttps.Tests
 
         public Tool()
         {
-            string folder = Bin;
-            while (!Directory.Exists(Path.Combine(folder, "stubs")))
+            string stubs = Bin;
+            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
             {
-                folder = Path.GetDirectoryName(folder.TrimEnd('/'));
+                stubs = Path.GetDirectoryName(stubs.TrimEnd('/'));
             }
-            foreach (string file in Directory.GetFiles(Path.Combine(folder, "stubs", "Products"), "*", SearchOption.AllDirectories)
-                .Concat(Directory.GetFiles(Path.Combine(folder, "stubs", "registry"), "*", SearchOption.AllDirectories)))
+            stubs = Path.Combine(stubs, "stubs");
+            foreach (string file in new[] { "Products", "registry" }.SelectMany(part => Directory.GetFiles(Path.Combine(stubs, part), "*", SearchOption.AllDirectories)))
             {
-                string copy = Root + file.Substring(Path.Combine(folder, "stubs").Length);
+                string copy = Root + file.Substring(stubs.Length);
                 Directory.CreateDirectory(Path.GetDirectoryName(copy));
                 File.Copy(file, copy);
             }
