@@ -627,13 +627,13 @@ namespace ConfigHttps
 
         /// <summary>
         /// The same value name is also written under the DbLogin key. SetValue stores a bool as the
-        /// string "True", in both HTTP and HTTPS mode.
+        /// string "True" or "False". Verification stays on only for HTTPS with a trusted certificate.
         /// </summary>
         public void setRegistryValueForDisableCertificateVerification(RegistryKey key)
         {
             if (key != null)
             {
-                key.SetValue(DISABLECERTIFICATEVERIFICATIONKEYNAME, true);
+                key.SetValue(DISABLECERTIFICATEVERIFICATIONKEYNAME, !(isHttps && isTrustedCertificate));
                 Log("[+] created registry for disable certificate verification");
             }
         }
@@ -666,7 +666,7 @@ namespace ConfigHttps
         {
             if (key != null)
             {
-                key.SetValue(DISABLECERTIFICATEVERIFICATIONKEYNAME, true);
+                key.SetValue(DISABLECERTIFICATEVERIFICATIONKEYNAME, !(isHttps && isTrustedCertificate));
                 Log("[+] created registry for disable certificate verification");
             }
         }

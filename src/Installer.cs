@@ -200,11 +200,13 @@ namespace ConfigHttps
 
         /// <summary>
         /// Quotes are removed so a value cannot close the quotes around it. "%" is doubled so cmd
-        /// does not expand it, e.g. "50%" becomes "50%%".
+        /// does not expand it, e.g. "50%" becomes "50%%". Trailing backslashes are doubled so the
+        /// closing quote is not read as an escaped one, e.g. "C:\Dir\" becomes "C:\Dir\\".
         /// </summary>
         private static string EscapeBatchValue(string value)
         {
-            return value.Replace("\"", "").Replace("%", "%%");
+            string escaped = value.Replace("\"", "").Replace("%", "%%");
+            return escaped + new string('\\', escaped.Length - escaped.TrimEnd('\\').Length);
         }
 
         /// <summary>

@@ -32,10 +32,13 @@ namespace ConfigHttps.Tests
             Assert.Equal("https://nis.test", tool.Registry("dbcapture/settings", "NisServer"));
             Assert.Equal("https://proxy.test", tool.Registry("dblogin", "HttpProxyServerURL"));
             Assert.Equal("1", tool.Registry("dblogin", "IstrustedCertificate"));
+            Assert.Equal("False", tool.Registry("dbcapture/settings", "DisableCertificateVerification"));
+            Assert.Equal("False", tool.Registry("dblogin", "DisableCertificateVerification"));
             Assert.Equal(new[] { "https", "https", "https", "https" }, tool.Configs(Tool.Protocol));
             Assert.All(tool.Configs(Tool.Thumbprint), value => Assert.Equal("", value));
             Assert.Contains("[+] configuration completed successfully", tool.LogText);
             Assert.Equal("0", tool.RunWith("HTTPS").Registry("dblogin", "IstrustedCertificate"));
+            Assert.Equal("True", tool.Registry("dblogin", "DisableCertificateVerification"));
         }
 
         [Fact]

@@ -39,9 +39,9 @@ namespace ConfigHttps.Tests
         public void TheBatchFileGetsTheSetupProperties(string sslCert, string sslSelf, string tail)
         {
             Tool tool = new Tool();
-            string bat = Install(tool, "/UILevel=5", "/P_V1Dir=" + tool.Products, "/P_NisUrl=http://nis.test", "/P_ProxyUrl=http://proxy.test",
+            string bat = Install(tool, "/UILevel=5", "/P_V1Dir=" + tool.Products + "\\", "/P_NisUrl=http://nis.test", "/P_ProxyUrl=http://proxy.test",
                 "/P_DbLoginServerName=login.test", "/P_DbLoginServerPort=32001", "/P_SslCert=" + sslCert, "/P_SslSelf=" + sslSelf, "/TargetDir=" + tool.Root);
-            Assert.Equal(Options(tool, tool.Products) + tail, bat);
+            Assert.Equal(Options(tool, tool.Products + "\\\\") + tail, bat);
         }
 
         [Fact]
