@@ -224,9 +224,8 @@ namespace ConfigHttps
                 try
                 {
                     // Non-numeric or out-of-range input throws and is caught below, which
-                    // redisplays the menu. End of input converts to 0 and gets the "choose again"
-                    // message.
-                    choice = Convert.ToInt16(Console.ReadLine());
+                    // redisplays the menu. End of input counts as 3 and leaves the menu.
+                    choice = Convert.ToInt16(Console.ReadLine() ?? "3");
                     Console.WriteLine("\n");
                     if (choice == 1)
                     {
@@ -298,7 +297,7 @@ namespace ConfigHttps
                 Console.WriteLine("Enter the path where the certificate is including it's name and extension");
                 Console.WriteLine("example : D:\\ParentFolder\\ChildFolder\\TestCertificateFile.pfx");
                 Console.Write("please enter the path:");
-                certificatePath = Console.ReadLine();
+                certificatePath = Console.ReadLine() ?? throw new EndOfStreamException();
                 if (File.Exists(certificatePath))
                 {
                     break;
@@ -319,7 +318,7 @@ namespace ConfigHttps
             while (true)
             {
                 Console.Write("Enter the path of folder where application(s) are installed:");
-                sourceFolderPath = Console.ReadLine();
+                sourceFolderPath = Console.ReadLine() ?? throw new EndOfStreamException();
                 if (!Directory.Exists(sourceFolderPath))
                 {
                     Console.WriteLine("Folder does not exists");
@@ -364,7 +363,7 @@ namespace ConfigHttps
                 Console.Write("Choice:");
                 try
                 {
-                    choice = Convert.ToInt16(Console.ReadLine());
+                    choice = Convert.ToInt16(Console.ReadLine() ?? throw new EndOfStreamException());
                     Console.WriteLine("\n");
                     if (choice == 1)
                     {
@@ -404,7 +403,7 @@ namespace ConfigHttps
                     Console.WriteLine("example : http://127.0.0.1:80 or http://mydomain");
                 }
                 Console.Write("please enter the url:");
-                url = Console.ReadLine();
+                url = Console.ReadLine() ?? throw new EndOfStreamException();
                 if (url != "" && url != null)
                 {
                     nisServerUrl = url;
@@ -431,7 +430,7 @@ namespace ConfigHttps
                     Console.WriteLine("example : http://127.0.0.1:80 or http://mydomain");
                 }
                 Console.Write("please enter the url:");
-                url = Console.ReadLine();
+                url = Console.ReadLine() ?? throw new EndOfStreamException();
                 if (url != "" && url != null)
                 {
                     httpProxyServerUrl = url;
@@ -472,7 +471,7 @@ namespace ConfigHttps
                 Console.Write("please enter the port number:");
                 try
                 {
-                    port = Convert.ToInt32(Console.ReadLine());
+                    port = Convert.ToInt32(Console.ReadLine() ?? throw new EndOfStreamException());
                     // This accepts 1025 to 65535. For example, 1024 is rejected and 32000 is
                     // accepted.
                     if (port > 1024 && port <= 65535)
@@ -573,10 +572,11 @@ namespace ConfigHttps
         /// <summary>
         /// Chooses the *.config whose first five characters begin the folder name. For example,
         /// "DbLogin.exe.config" gives "DbLog", which matches "DbLogin Admin Console". If several
-        /// match, the last one listed wins.
+        /// match, the last one listed wins. If none matches, it throws as when there is no config.
         /// </summary>
         public void setConfigFilePathFromThisDirectory(DirectoryInfo directory)
         {
+            currentFilePath = "";
             FileInfo[] configFiles = directory.GetFiles("*.config");
             if (configFiles != null && configFiles.Length != 0)
             {
@@ -588,7 +588,10 @@ namespace ConfigHttps
                         currentFilePath = configFile.FullName;
                     }
                 }
-                return;
+                if (currentFilePath != "")
+                {
+                    return;
+                }
             }
             throw new Exception("No Config File Found");
         }

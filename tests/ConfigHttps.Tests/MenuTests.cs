@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ConfigHttps.Tests
 {
-    /// <summary>The menu loops for ever at end of input, so each run gets all its input, ending in 3.</summary>
+    /// <summary>Each run gets all its input, ending in 3.</summary>
     public class MenuTests
     {
         private static Tool RunMenu(Tool tool, params string[] lines)
