@@ -32,7 +32,7 @@ namespace ConfigHttps
         /// <summary>
         /// Holds a certificate thumbprint in lower case, e.g. "AB12..." is stored as "ab12...".
         /// </summary>
-        private string THUMBPRINT;
+        private string certificateThumbPrint;
         private string optionHTTPType = "";
         private string optionTrustedCertificate = "";
 
@@ -45,7 +45,7 @@ namespace ConfigHttps
         private const string DISABLECERTIFICATEVERIFICATIONKEYPATH = "SOFTWARE\\WOW6432Node\\Version One\\DbCapture\\Settings";
         private const string HTTPPROXYSERVERKEYPATH = "SOFTWARE\\WOW6432Node\\Version One\\DbLogin";
         private const string ISTRUSTEDCERTIFICATEKEYPATH = "SOFTWARE\\WOW6432Node\\Version One\\DbLogin";
-        private const string DISABLECERTIFICATEVERIFICATEIONDBLOGINKEYPATH = "SOFTWARE\\WOW6432Node\\Version One\\DbLogin";
+        private const string DISABLECERTIFICATEVERIFICATIONDBLOGINKEYPATH = "SOFTWARE\\WOW6432Node\\Version One\\DbLogin";
         private const string DBLOGINSERVERKEYPATH = "SOFTWARE\\WOW6432Node\\Version One\\DbLogin";
 
         /// <summary>
@@ -204,9 +204,9 @@ namespace ConfigHttps
         /// </summary>
         private void Log(string message)
         {
-            string outputFolderPath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "UtilityLogs.txt");
+            string logFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "UtilityLogs.txt");
             Console.WriteLine(message);
-            StreamWriter logFile = new StreamWriter(outputFolderPath, true);
+            StreamWriter logFile = new StreamWriter(logFilePath, true);
             logFile.WriteLine(System.DateTime.Now + " : " + message);
             logFile.Flush();
             logFile.Close();
@@ -536,9 +536,9 @@ namespace ConfigHttps
             XmlNode certificateNode = configDocument.SelectSingleNode(XPATHCERTIFICATE);
             if (isHttps)
             {
-                if (THUMBPRINT != "")
+                if (certificateThumbPrint != "")
                 {
-                    certificateNode.Attributes["findValue"].Value = THUMBPRINT;
+                    certificateNode.Attributes["findValue"].Value = certificateThumbPrint;
                 }
             }
             else
@@ -561,7 +561,7 @@ namespace ConfigHttps
                     DirectoryInfo directory = new DirectoryInfo(productPath);
                     setProtocolForThisDirectory(directory);
                     // Set only after a certificate was installed from the command line.
-                    if (THUMBPRINT != null)
+                    if (certificateThumbPrint != null)
                     {
                         setThumbPrintForThisDirectory(directory);
                     }
@@ -708,7 +708,7 @@ namespace ConfigHttps
             setRegistryValueForIsTrustedCertificate(isTrustedCertificateKey);
             RegistryKey disableCertificateVerificationKey = Registry.LocalMachine.OpenSubKey(DISABLECERTIFICATEVERIFICATIONKEYPATH, true);
             setRegistryValueForDisableCertificateVerification(disableCertificateVerificationKey);
-            RegistryKey disableCertificateVerificationDbLoginKey = Registry.LocalMachine.OpenSubKey(DISABLECERTIFICATEVERIFICATEIONDBLOGINKEYPATH, true);
+            RegistryKey disableCertificateVerificationDbLoginKey = Registry.LocalMachine.OpenSubKey(DISABLECERTIFICATEVERIFICATIONDBLOGINKEYPATH, true);
             setRegistryValueForDisableCertificateVerificationDbLogin(disableCertificateVerificationDbLoginKey);
             RegistryKey dbLoginServerKey = Registry.LocalMachine.OpenSubKey(DBLOGINSERVERKEYPATH, true);
             setRegistryValueForDbLoginServerName(dbLoginServerKey);
@@ -819,7 +819,7 @@ namespace ConfigHttps
         {
             if (thumbPrint != null || thumbPrint != "")
             {
-                THUMBPRINT = thumbPrint.ToLower();
+                certificateThumbPrint = thumbPrint.ToLower();
                 return;
             }
             throw new Exception("Problem in setting thumbprint");

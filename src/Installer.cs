@@ -237,20 +237,20 @@ namespace ConfigHttps
         {
             base.Uninstall(savedState);
 
-            string TargetDirectry = GetContextParameter("TargetDir", this.Context);
+            string targetDirectory = GetContextParameter("TargetDir", this.Context);
 
             // Removes the two files created at run time, which the installer did not list among
             // its own files.
-            if (Directory.Exists(TargetDirectry))
+            if (Directory.Exists(targetDirectory))
             {
-                if (File.Exists(Path.Combine(TargetDirectry, "UtilityLogs.txt")))
+                if (File.Exists(Path.Combine(targetDirectory, "UtilityLogs.txt")))
                 {
-                    File.Delete(Path.Combine(TargetDirectry, "UtilityLogs.txt"));
+                    File.Delete(Path.Combine(targetDirectory, "UtilityLogs.txt"));
                 }
 
-                if (File.Exists(Path.Combine(TargetDirectry, "RunConfigHttps.bat")))
+                if (File.Exists(Path.Combine(targetDirectory, "RunConfigHttps.bat")))
                 {
-                    File.Delete(Path.Combine(TargetDirectry, "RunConfigHttps.bat"));
+                    File.Delete(Path.Combine(targetDirectory, "RunConfigHttps.bat"));
                 }
             }
         }
