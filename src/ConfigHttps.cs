@@ -516,7 +516,6 @@ namespace ConfigHttps
             // This loads the path chosen by the call above.
             configDocument.Load(currentFilePath);
             XmlNode protocolNode = configDocument.SelectSingleNode(XPATHPROTOCOL);
-            string currentProtocol = protocolNode.Attributes["value"].Value;
             if (isHttps)
             {
                 protocolNode.Attributes["value"].Value = "https";

@@ -30,8 +30,7 @@ namespace ConfigHttps
         /// </summary>
         private void BeforeInstallEventHandler(object sender, InstallEventArgs e)
         {
-            int uiLevel = 3;
-            uiLevel = Convert.ToInt32(this.Context.Parameters["UILevel"]);
+            int uiLevel = Convert.ToInt32(this.Context.Parameters["UILevel"]);
             if (uiLevel <= 3)
             {
                 if (GetContextParameter("V1Directory", this.Context).Length == 0)
@@ -100,8 +99,7 @@ namespace ConfigHttps
         /// </summary>
         private void AfterInstallEventHandler(object sender, InstallEventArgs e)
         {
-            int uiLevel = 3;
-            uiLevel = Convert.ToInt32(this.Context.Parameters["UILevel"]);
+            int uiLevel = Convert.ToInt32(this.Context.Parameters["UILevel"]);
 
             string commandLineParameters = "";
             string targetDirectory = GetContextParameter("TargetDir", this.Context);
